@@ -99,6 +99,13 @@ namespace JSONHelperTests
         }
 
         [Fact]
+        public void SetPropertyAddsAMemberToTheRootWithALeadingDot()
+        {
+            Assert.Equal("{\"name\":\"Ann\",\"age\":42}", JSONHelper.SetProperty("{\"name\":\"Ann\"}", ".age", "number", "42"));
+            Assert.Throws<JSONPathNotFoundException>(() => JSONHelper.SetProperty("[1]", ".age", "number", "42"));
+        }
+
+        [Fact]
         public void SetPropertyPadsAnArrayUpToANewIndex()
         {
             Assert.Equal("{\"tags\":[\"a\",null,null,\"d\"]}",

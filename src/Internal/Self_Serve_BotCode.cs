@@ -135,9 +135,9 @@ namespace IBM.RPA.MetaBot.JSON.Internal
                     // Without a bracket the last '.' splits the parent path from the new property
                     // name.
                     end = propertyPath.LastIndexOf('.');
-                    // A leading dot with no parent segment, or a trailing dot with no name, gives
-                    // nothing to add.
-                    if (end == 0 || end == propertyPath.Length - 1)
+                    // A trailing dot with no name gives nothing to add; a leading dot has the root
+                    // as its parent.
+                    if (end == propertyPath.Length - 1)
                     {
                         throw new JSONPathNotFoundException("The '" + propertyPath + "' cannot be resolved.");
                     }
