@@ -108,9 +108,9 @@ namespace IBM.RPA.MetaBot.JSON.Internal
                         {
                             return new JSONPath(parentToken, index);
                         }
-                        else if ((parentToken.Type == JTokenType.Object
-                                  && indexString.Length > 2 && indexString.StartsWith("\"") && indexString.EndsWith("\""))
-                                 || (indexString.StartsWith("'") && indexString.EndsWith("'")))
+                        else if (parentToken.Type == JTokenType.Object && indexString.Length > 2
+                                 && ((indexString.StartsWith("\"") && indexString.EndsWith("\""))
+                                     || (indexString.StartsWith("'") && indexString.EndsWith("'"))))
                         {
 
                             // Strips the surrounding quotes, so ["city"] gives the property name
