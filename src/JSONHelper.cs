@@ -61,7 +61,7 @@ namespace IBM.RPA.MetaBot.JSON
                 // leave a property with no value, so the whole name/value pair is removed.
                 if (token.Parent is JProperty)
                 {
-                    ((JToken)token.Parent).Remove();
+                    token.Parent.Remove();
                 }
                 else
                 {

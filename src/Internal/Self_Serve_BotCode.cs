@@ -288,9 +288,9 @@ namespace IBM.RPA.MetaBot.JSON.Internal
                 case JTokenType.None:
                     return null;
                 case JTokenType.Object:
-                    return((JObject) jToken).ToString(Formatting.None);
+                    return jToken.ToString(Formatting.None);
                 case JTokenType.Array:
-                    return ((JArray)jToken).ToString(Formatting.None);
+                    return jToken.ToString(Formatting.None);
                 case JTokenType.Comment:
                     return null;
                 case JTokenType.Integer:
